@@ -95,7 +95,7 @@ public class Rs232Forwarder
                     // A DATA event only signals that data is ready, so the bytes are pulled from
                     // the serial input stream here. Up to 1024 bytes are taken per event.
                     int c = this._is.Read(_data, 0, this._data.Length);
-                    this._os.write(_data, 0, c);
+                    this._os.Write(_data, 0, c);
                 }
                 catch (IOException e)
                 {

@@ -1,0 +1,1 @@
+TcpSerSharp.tcpser4j.Rs232Forwarder.main(args);

@@ -1,0 +1,7 @@
+namespace TcpSerSharp.hayes
+{
+    public interface IDceEventListener
+    {
+        void DceEvent(DceEvent @event);
+    }
+}

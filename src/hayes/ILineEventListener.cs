@@ -1,0 +1,7 @@
+namespace TcpSerSharp.hayes
+{
+    public interface ILineEventListener
+    {
+        void LineEvent(LineEvent @event);
+    }
+}

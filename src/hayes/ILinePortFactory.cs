@@ -1,0 +1,9 @@
+using TcpSerSharp.hayes.cmd;
+
+namespace TcpSerSharp.hayes
+{
+    public interface ILinePortFactory
+    {
+        ILinePort CreateLinePort(DialCommand cmd);
+    }
+}

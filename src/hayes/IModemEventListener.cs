@@ -1,0 +1,7 @@
+namespace TcpSerSharp.hayes
+{
+    public interface IModemEventListener
+    {
+        void HandleEvent(ModemEvent @event);
+    }
+}

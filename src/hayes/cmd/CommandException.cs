@@ -1,0 +1,9 @@
+namespace TcpSerSharp.hayes.cmd
+{
+    public class CommandException : GenericException
+    {
+        public CommandException(string error) : base(error)
+        {
+        }
+    }
+}

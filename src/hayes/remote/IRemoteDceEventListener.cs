@@ -1,0 +1,7 @@
+namespace TcpSerSharp.hayes.remote
+{
+    public interface IRemoteDceEventListener
+    {
+        void SerialEvent(RemoteDceEvent @event);
+    }
+}

@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using TcpSerSharp.tcpser4j;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TcpSerSharp.Tests
+{
+    /// <summary>
+    /// Starts the service as the program does (TcpSerial with a config.xml in the working folder)
+    /// and gives the tests free ports and socket clients.
+    /// </summary>
+    public static class Harness
+    {
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public static string Start(string settings)
+        {
+            string dir = Directory.CreateTempSubdirectory("tcpser").FullName;
+            File.WriteAllText(Path.Combine(dir, "config.xml"), settings);
+            Directory.SetCurrentDirectory(dir);
+            new TcpSerial().Start();
+            return dir;
+        }
+
+        /// <summary>
+        /// A pool with one ip232 modem on the given port; extra goes inside the Modem element.
+        /// </summary>
+        public static string Pool(int modemPort, int linePort = 0, string extra = "", string template = "")
+        {
+            return "<Settings><ModemPool><Line port=\"" + linePort + "\"/><TemplateModem>" + template
+                + "</TemplateModem><Modem type=\"ip232\" device=\"" + modemPort + "\">" + extra
+                + "</Modem></ModemPool></Settings>";
+        }
+    }
+
+    /// <summary>
+    /// A TCP client that collects what it receives, as Latin-1 text.
+    /// </summary>
+    public class Client : IDisposable
+    {
+        private readonly TcpClient _client = new TcpClient();
+        private readonly StringBuilder _got = new StringBuilder();
+        private bool _closed;
+
+        public Client(int port)
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    _client.Connect(IPAddress.Loopback, port);
+                    break;
+                }
+                catch (SocketException) when (i < 50)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            new Thread(Read) { IsBackground = true }.Start();
+        }
+
+        private void Read()
+        {
+            byte[] buf = new byte[1024];
+            int n;
+            try
+            {
+                while ((n = _client.GetStream().Read(buf, 0, buf.Length)) > 0)
+                {
+                    lock (_got) _got.Append(Encoding.Latin1.GetString(buf, 0, n));
+                }
+            }
+            catch (IOException)
+            {
+            }
+            lock (_got) _closed = true;
+        }
+
+        public void Send(string text)
+        {
+            _client.GetStream().Write(Encoding.Latin1.GetBytes(text));
+        }
+
+        /// <summary>
+        /// Waits for the text and returns what came before it; what follows it stays.
+        /// </summary>
+        public string Expect(string text, int ms = 6000)
+        {
+            for (int waited = 0; ; waited += 20)
+            {
+                lock (_got)
+                {
+                    string s = _got.ToString();
+                    int i = s.IndexOf(text, StringComparison.Ordinal);
+                    if (i >= 0)
+                    {
+                        _got.Remove(0, i + text.Length);
+                        return s.Substring(0, i);
+                    }
+                    Assert.True(waited < ms, "expected " + Escape(text) + ", got " + Escape(s));
+                }
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Waits the given time and returns all that came.
+        /// </summary>
+        public string Drain(int ms = 300)
+        {
+            Thread.Sleep(ms);
+            lock (_got)
+            {
+                string s = _got.ToString();
+                _got.Clear();
+                return s;
+            }
+        }
+
+        public void WaitClosed()
+        {
+            for (int i = 0; i < 300 && !_closed; i++) Thread.Sleep(20);
+            Assert.True(_closed, "connection still open");
+        }
+
+        public void Dispose()
+        {
+            _client.Close();
+        }
+
+        private static string Escape(string s)
+        {
+            return s.Replace("\r", "\\r").Replace("\n", "\\n");
+        }
+    }
+}
