@@ -47,43 +47,78 @@ namespace TcpSerSharp.Tests
     }
 
     /// <summary>
-    /// A TCP client that collects what it receives, as Latin-1 text.
+    /// A local TCP server for the modem to dial; each accepted connection is a Client.
+    /// </summary>
+    public class Server : IDisposable
+    {
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+
+        public Server()
+        {
+            _listener.Start();
+        }
+
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        public Client Accept()
+        {
+            Assert.True(_listener.Server.Poll(6000000, SelectMode.SelectRead), "no connection came");
+            return new Client(_listener.AcceptTcpClient());
+        }
+
+        public void Dispose()
+        {
+            _listener.Stop();
+        }
+    }
+
+    /// <summary>
+    /// A TCP connection that collects what it receives, as Latin-1 text.
     /// </summary>
     public class Client : IDisposable
     {
-        private readonly TcpClient _client = new TcpClient();
+        private readonly TcpClient _client;
         private readonly StringBuilder _got = new StringBuilder();
         private bool _closed;
 
-        public Client(int port)
+        public Client(int port) : this(Connect(port))
+        {
+        }
+
+        public Client(TcpClient client)
+        {
+            _client = client;
+            NetworkStream stream = client.GetStream();
+            new Thread(() => Read(stream)) { IsBackground = true }.Start();
+        }
+
+        private static TcpClient Connect(int port)
         {
             for (int i = 0; ; i++)
             {
                 try
                 {
-                    _client.Connect(IPAddress.Loopback, port);
-                    break;
+                    return new TcpClient("127.0.0.1", port);
                 }
                 catch (SocketException) when (i < 50)
                 {
                     Thread.Sleep(100);
                 }
             }
-            new Thread(Read) { IsBackground = true }.Start();
         }
 
-        private void Read()
+        private void Read(NetworkStream stream)
         {
             byte[] buf = new byte[1024];
             int n;
             try
             {
-                while ((n = _client.GetStream().Read(buf, 0, buf.Length)) > 0)
+                while ((n = stream.Read(buf, 0, buf.Length)) > 0)
                 {
                     lock (_got) _got.Append(Encoding.Latin1.GetString(buf, 0, n));
                 }
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
             {
             }
             lock (_got) _closed = true;

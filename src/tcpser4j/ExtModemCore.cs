@@ -21,7 +21,7 @@ namespace TcpSerSharp.tcpser4j
             this._phoneBook = (phoneBook == null) ? new Dictionary<string, object>() : phoneBook;
         }
 
-        public virtual CommandResponse dial(DialCommand cmd)
+        public override CommandResponse Dial(DialCommand cmd)
         {
             CommandResponse resp = null;
             DialCommand newCmd;
@@ -55,13 +55,13 @@ namespace TcpSerSharp.tcpser4j
                 newCmd = cmd;
             }
 
-            return Dial(newCmd);
+            return base.Dial(newCmd);
         }
 
-        public virtual CommandResponse hangup()
+        public override CommandResponse Hangup()
         {
             // Hang up first, then fall back to the captive port, if one is set, as the line.
-            CommandResponse resp = Hangup();
+            CommandResponse resp = base.Hangup();
 
             if (_captivePort != null)
             {
@@ -78,7 +78,7 @@ namespace TcpSerSharp.tcpser4j
             return resp;
         }
 
-        public virtual bool acceptCall(ILinePort call)
+        public override bool AcceptCall(ILinePort call)
         {
             // A call is accepted only when the modem has no line or is on its captive line; the
             // captive line is dropped before answering.

@@ -130,7 +130,7 @@ public class TcpPort : ILinePort, IModemPort
         
     /// <summary>
     /// The first byte decides the protocol. If it is IAC, the stream is wrapped for Telnet
-    /// negotiation; that first byte is consumed and not passed to listeners.
+    /// negotiation; otherwise that first byte is passed to listeners as data.
     /// </summary>
     public virtual void Run()
     {
@@ -150,11 +150,14 @@ public class TcpPort : ILinePort, IModemPort
                 this._os = new NvtOutputStream(this._ns);
             } else if (read <= -1)
             {
-                this._bRunning = false;
                 if (this._ringer != null)
                 {
                     this._ringer.Dispose();
                 }
+            }
+            else
+            {
+                this.SendEvent(new LineEvent(this, LineEvent.DATA, false, true, new byte[] { (byte)read }, 1));
             }
                 
             while (this._bRunning && this._sock.Connected && (read = inputStream.Read(buffer, 0, buffer.Length)) > 0)
