@@ -286,7 +286,7 @@ namespace TcpSerSharp.tcpser4j
 
                         // When no modem takes the call, the busy event runs with direction 1 and
                         // then DTR is dropped on the caller.
-                        DefActionList.Execute(new ModemEvent(this, 8), 1);
+                        DefActionList.Execute(new ModemEvent(ipCall, 8), 1);
 
                         ipCall.Dtr = false;
                     }

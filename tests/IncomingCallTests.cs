@@ -1,0 +1,94 @@
+using System.IO;
+using Xunit;
+
+namespace TcpSerSharp.Tests
+{
+    public class IncomingCallTests
+    {
+        private static Client Modem(int linePort, string extra = "", string template = "")
+        {
+            int port = Harness.FreePort();
+            Harness.Start(Harness.Pool(port, linePort, extra, template));
+            Client dte = new Client(port);
+            dte.Send("ATE0\r");
+            dte.Expect("OK\r\n");
+            return dte;
+        }
+
+        [Fact]
+        public void RingAnswerAndHangupEitherSide()
+        {
+            int line = Harness.FreePort();
+            using Client dte = Modem(line);
+            using (Client caller = new Client(line))
+            {
+                dte.Expect("\r\nRING\r\n", 9000);
+                dte.Send("ATA\r");
+                dte.Expect("\r\nCONNECT\r\n");
+                caller.Send("hello");
+                dte.Expect("hello");
+                dte.Send("back");
+                caller.Expect("back");
+                System.Threading.Thread.Sleep(1100);
+                dte.Send("+++");
+                dte.Expect("OK\r\n");
+                dte.Send("ATH\r");
+                dte.Expect("\r\nOK\r\n");
+                caller.WaitClosed();
+            }
+            using (Client caller = new Client(line))
+            {
+                dte.Expect("RING", 9000);
+                dte.Send("ATA\r");
+                dte.Expect("CONNECT\r\n");
+            }
+            dte.Expect("\r\nNO CARRIER\r\n");
+        }
+
+        [Fact]
+        public void AutoAnswerOnTheConfiguredRing()
+        {
+            int line = Harness.FreePort();
+            using Client dte = Modem(line, "<Initialization>S0=2</Initialization>");
+            using Client caller = new Client(line);
+            dte.Expect("\r\nRING\r\n", 9000);
+            Assert.Equal("", dte.Expect("\r\nRING\r\n", 9000));
+            Assert.Equal("", dte.Expect("\r\nCONNECT\r\n"));
+            caller.Send("x");
+            dte.Expect("x");
+        }
+
+        [Fact]
+        public void WaitingModemTakesTheCallAtOnceAndAByteEndsTheWait()
+        {
+            int line = Harness.FreePort();
+            using Client dte = Modem(line);
+            dte.Send("ATA\r");
+            dte.Send("q");
+            dte.Expect("\r\nNO CARRIER\r\n");
+            dte.Send("ATA\r");
+            Assert.Equal("", dte.Drain());
+            using Client caller = new Client(line);
+            Assert.Equal("", dte.Expect("\r\nCONNECT\r\n", 2000));
+        }
+
+        [Fact]
+        public void BusyCallerGetsTheBusyFileAndASecondModemRings()
+        {
+            int line = Harness.FreePort(), second = Harness.FreePort();
+            string busy = "<EventActionInfo type=\"file\" action=\"busy\" direction=\"remote\" content=\"busy.txt\"/>";
+            using Client dte = Modem(line, "</Modem><Modem type=\"ip232\" device=\"" + second + "\">", busy);
+            File.WriteAllText("busy.txt", "all lines busy");
+            using Client dte2 = new Client(second);
+            using Client first = new Client(line);
+            dte.Expect("RING", 9000);
+            using (Client caller = new Client(line))
+            {
+                dte2.Expect("RING", 9000);
+            }
+            using Client refused = new Client(line);
+            refused.WaitClosed();
+            Assert.Equal("all lines busy", refused.Drain(0));
+        }
+    }
+}
