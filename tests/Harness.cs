@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -47,6 +48,66 @@ namespace TcpSerSharp.Tests
     }
 
     /// <summary>
+    /// A pty pair made by socat as a serial cable: the modem end for the program, the DTE end for
+    /// the test, and the modem end's lines in the nullmodem stand-in's state files.
+    /// </summary>
+    public class Pty : IDisposable
+    {
+        private readonly Process _socat;
+        private readonly string _state;
+        public readonly string ModemEnd, DteEnd;
+
+        public Pty()
+        {
+            string dir = Directory.CreateTempSubdirectory("pty").FullName;
+            ModemEnd = Path.Combine(dir, "modem");
+            DteEnd = Path.Combine(dir, "dte");
+            _socat = Process.Start("socat", "pty,raw,echo=0,link=" + ModemEnd + " pty,raw,echo=0,link=" + DteEnd);
+            for (int i = 0; i < 100 && !(File.Exists(ModemEnd) && File.Exists(DteEnd)); i++) Thread.Sleep(50);
+            string pts = new FileInfo(ModemEnd).ResolveLinkTarget(true).FullName;
+            _state = Path.Combine(Environment.GetEnvironmentVariable("NULLMODEM_DIR"), "pts" + Path.GetFileName(pts));
+            File.Delete(_state + ".out");
+            Inputs = "";
+        }
+
+        /// <summary>
+        /// The input lines the modem end reads (DSR CD RI CTS).
+        /// </summary>
+        public string Inputs
+        {
+            set
+            {
+                File.WriteAllText(_state + ".tmp", value);
+                File.Move(_state + ".tmp", _state + ".in", true);
+            }
+        }
+
+        /// <summary>
+        /// The output lines the program set on the modem end (DTR RTS).
+        /// </summary>
+        public string Outputs => File.Exists(_state + ".out") ? File.ReadAllText(_state + ".out").Trim() : "";
+
+        public Client Dte()
+        {
+            return new Client(new FileStream(DteEnd, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1));
+        }
+
+        /// <summary>
+        /// Waits until the output lines are as expected.
+        /// </summary>
+        public void ExpectOutputs(string lines)
+        {
+            for (int i = 0; i < 100 && Outputs != lines; i++) Thread.Sleep(50);
+            Assert.Equal(lines, Outputs);
+        }
+
+        public void Dispose()
+        {
+            _socat.Kill();
+        }
+    }
+
+    /// <summary>
     /// A local TCP server for the modem to dial; each accepted connection is a Client.
     /// </summary>
     public class Server : IDisposable
@@ -77,7 +138,7 @@ namespace TcpSerSharp.Tests
     /// </summary>
     public class Client : IDisposable
     {
-        private readonly TcpClient _client;
+        private readonly Stream _stream;
         private readonly StringBuilder _got = new StringBuilder();
         private bool _closed;
 
@@ -85,11 +146,14 @@ namespace TcpSerSharp.Tests
         {
         }
 
-        public Client(TcpClient client)
+        public Client(TcpClient client) : this(client.GetStream())
         {
-            _client = client;
-            NetworkStream stream = client.GetStream();
-            new Thread(() => Read(stream)) { IsBackground = true }.Start();
+        }
+
+        public Client(Stream stream)
+        {
+            _stream = stream;
+            new Thread(Read) { IsBackground = true }.Start();
         }
 
         private static TcpClient Connect(int port)
@@ -107,13 +171,13 @@ namespace TcpSerSharp.Tests
             }
         }
 
-        private void Read(NetworkStream stream)
+        private void Read()
         {
             byte[] buf = new byte[1024];
             int n;
             try
             {
-                while ((n = stream.Read(buf, 0, buf.Length)) > 0)
+                while ((n = _stream.Read(buf, 0, buf.Length)) > 0)
                 {
                     lock (_got) _got.Append(Encoding.Latin1.GetString(buf, 0, n));
                 }
@@ -126,7 +190,8 @@ namespace TcpSerSharp.Tests
 
         public void Send(string text)
         {
-            _client.GetStream().Write(Encoding.Latin1.GetBytes(text));
+            _stream.Write(Encoding.Latin1.GetBytes(text));
+            _stream.Flush();
         }
 
         /// <summary>
@@ -173,7 +238,7 @@ namespace TcpSerSharp.Tests
 
         public void Dispose()
         {
-            _client.Close();
+            _stream.Close();
         }
 
         private static string Escape(string s)

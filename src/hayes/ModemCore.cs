@@ -231,7 +231,7 @@ namespace TcpSerSharp.hayes
                     if (_dataMode)
                     {
                         CheckEscape(data[i]);
-                        Write(_line.OutputStream, data, i, 1);
+                        Write(_line, data, i, 1);
                     }
                     else if (_waitingForCall)
                     {
@@ -288,7 +288,7 @@ namespace TcpSerSharp.hayes
                     case LineEvent.DATA:
                         if (_dataMode)
                         {
-                            Write(_dcePort.OutputStream, @event.Data, 0, @event.Length);
+                            Write(_dcePort, @event.Data, 0, @event.Length);
                         }
                         break;
                     case LineEvent.DCD:
@@ -323,7 +323,7 @@ namespace TcpSerSharp.hayes
         {
             if (_output && _cfg.Echo)
             {
-                Write(_dcePort.OutputStream, new byte[] { b }, 0, 1);
+                Write(_dcePort, new byte[] { b }, 0, 1);
             }
 
             if (b == _cfg.GetRegister(3))
@@ -607,17 +607,20 @@ namespace TcpSerSharp.hayes
         {
             if (_output)
             {
-                Write(_dcePort.OutputStream, StringHelperClass.GetBytes(text), 0, text.Length);
+                Write(_dcePort, StringHelperClass.GetBytes(text), 0, text.Length);
             }
         }
 
-        private static void Write(Stream os, byte[] data, int start, int len)
+        /// <summary>
+        /// A port that fails (closed, gone) is logged; the event handler goes on.
+        /// </summary>
+        private static void Write(IModemPort port, byte[] data, int start, int len)
         {
             try
             {
-                os.Write(data, start, len);
+                port.OutputStream.Write(data, start, len);
             }
-            catch (IOException e)
+            catch (Exception e)
             {
                 _log.Error(e);
             }

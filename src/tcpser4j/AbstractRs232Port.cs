@@ -29,7 +29,7 @@ namespace TcpSerSharp.tcpser4j
         }
 
         /// <summary>
-        /// Only hooks the data and pin events; an error here is logged, not thrown.
+        /// Hooks the data and pin events and opens the port; an error here is logged, not thrown.
         /// </summary>
         public virtual void Start()
         {
@@ -37,6 +37,7 @@ namespace TcpSerSharp.tcpser4j
             {
                 SerialPort.DataReceived += new SerialDataReceivedEventHandler(HandleEvent);
                 SerialPort.PinChanged += new SerialPinChangedEventHandler(SerialPortOnPinChanged);
+                SerialPort.Open();
             }
             catch (Exception e)
             {
