@@ -13,9 +13,9 @@ using log4net;
 namespace TcpSerSharp.tcpser4j;
 
 /// <summary>
-/// Network-side DCE port: bytes read from the socket are copied into the checked output stream and
-/// reported to listeners as DATA events, and setting DCD, DSR or RI sends a RemoteDceEvent through
-/// the remote DCE output stream.
+/// Network-side DCE port: data read from the socket is reported to listeners as DATA events, the
+/// forwarder's signals set DCD, DTR, DSR or RI, and setting DCD, DSR or RI sends a RemoteDceEvent
+/// through the remote DCE output stream.
 /// </summary>
 public class RemoteDcePort : IDcePort, IModemPort
 {
@@ -52,17 +52,14 @@ public class RemoteDcePort : IDcePort, IModemPort
         // Open must run before Start because Run wraps the socket that Open connects.
         this.Open();
 
-        MemoryStream baseOs = new MemoryStream();
-        this._cos = new CheckedOutputStream();
-        this._os = new RemoteDceOutputStream(baseOs);
+        this._os = new RemoteDceOutputStream(this._ns);
+        this._cos = new CheckedOutputStream(this._os);
         
         // A background thread does not keep the process alive once the foreground threads end.
         this._thread = new Thread(new ThreadStart(this.Run))
         {
             IsBackground = true
         };
-
-        this.Start();
     }
 
     /// <summary>
@@ -92,12 +89,13 @@ public class RemoteDcePort : IDcePort, IModemPort
     {
         try
         {
-            this._sock = new Socket(SocketType.Raw, ProtocolType.IPv4);
+            this._sock = new Socket(SocketType.Stream, ProtocolType.Tcp);
 
             this._sock.Connect(
                 new IPEndPoint(
                     Dns.GetHostAddresses(this._sHost).FirstOrDefault(), this._iPort)
             );
+            this._ns = new NetworkStreamHelper(this._sock);
         }
         catch (Exception e)
         {
@@ -116,22 +114,20 @@ public class RemoteDcePort : IDcePort, IModemPort
         var buf = new byte[1024];
         try
         {
-            while (true)
+            while (this._sock != null)
             {
                 try
                 {
-                    this._ns = new NetworkStreamHelper(this._sock);
-                    this._cos.OutputStream = this._ns;
-
                     int c;
                     try
                     {
-                        inputStream = _ns;
+                        RemoteDceInputStream remote = new RemoteDceInputStream(this._ns);
+                        remote.AddEventListener(this._dceEventListener);
+                        inputStream = remote;
                         // Read returns 0 at end of stream, which ends the loop and leads to the
                         // socket being closed in the finally block.
                         while ((c = inputStream.Read(buf, 0, 1)) > 0)
                         {
-                            this._cos.Write(buf, 0, c);
                             this.SendEvent(new DceEvent(this, DceEvent.DATA, false, true, buf, c));
                         }
                     }
@@ -141,8 +137,7 @@ public class RemoteDcePort : IDcePort, IModemPort
                     }
                     finally
                     {
-                        // After this the field is null, so a second pass of the outer loop fails
-                        // when it wraps the socket again.
+                        // After this the field is null, which ends the outer loop.
                         this._sock.Close();
                         this._cos.OutputStream = null;
                         this._sock = null;

@@ -40,15 +40,14 @@ public class Rs232Forwarder
             // The listener is only created here; it starts listening inside Run.
             this._listenSock = new TcpListener(new IPEndPoint(IPAddress.Any, ipPort));
             this._dcePort.AddEventListener(this._dceEventListener);
+            this._dcePort.Start();
             this._is = new LogStream(dcePort.InputStream, "Serial In");
-            var baseOs = new MemoryStream();
-
-            this._cos = new CheckedOutputStream(baseOs);
+            this._cos = new CheckedOutputStream();
 
             this._os = new
                 RemoteDceOutputStream(new
                     CheckedOutputStream(
-                        new LogStream(baseOs, "TCP/IP Out")
+                        new LogStream(this._cos, "TCP/IP Out")
                     ).OutputStream);
 
             this._thread = new Thread(new ThreadStart(this.Run))
@@ -139,8 +138,8 @@ public class Rs232Forwarder
                 try
                 {
                     int c;
-                    // The loop ends only when Read returns below zero or throws IOException.
-                    while ((c = remDce.Read(buf, 0, 1024)) > -1)
+                    // The loop ends when the client closes (Read returns 0) or on IOException.
+                    while ((c = remDce.Read(buf, 0, 1024)) > 0)
                     {
                         remoteIs.Write(buf, 0, c);
                         Rs232Forwarder._log.Debug("Got here");
@@ -152,6 +151,7 @@ public class Rs232Forwarder
                 }
 
                 tcp.Close();
+                this._cos.OutputStream = null;
             }
         }
         catch (IOException e)
