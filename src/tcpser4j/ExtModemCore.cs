@@ -103,9 +103,9 @@ namespace TcpSerSharp.tcpser4j
 
                 try
                 {
-                    // Sends ATE0X0V0 to the captive modem; the byte count is taken from the
+                    // Sends ATE0X0V0 and CR to the captive modem; the byte count is taken from the
                     // command string's length.
-                    _captivePort.OutputStream.Write((new List<byte>(StringHelperClass.GetBytes("ATE0X0V0"))).ToArray(), 0, "ATE0X0V0".Length);
+                    _captivePort.OutputStream.Write((new List<byte>(StringHelperClass.GetBytes("ATE0X0V0\r"))).ToArray(), 0, "ATE0X0V0\r".Length);
 
                     // The captive port becomes the line only when no other line is set.
                     if (LinePort == null)

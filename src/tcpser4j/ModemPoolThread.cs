@@ -113,7 +113,11 @@ namespace TcpSerSharp.tcpser4j
 
                     // The captive modem is opened with the same template defaults as its owner.
                     if (m.CaptiveModem != null)
-                        core.InternalLine = (ILinePort)GetPort(template, m.CaptiveModem);
+                    {
+                        Rs232LinePort captive = new Rs232LinePort(m.CaptiveModem.Device, m.CaptiveModem.Speed ?? template?.Speed ?? 38400);
+                        captive.Start();
+                        core.InternalLine = captive;
+                    }
 
                     core.Output = true;
                     core.AddEventListener(new ExtModemEventListener(modemActions));

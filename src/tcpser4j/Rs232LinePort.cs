@@ -91,11 +91,18 @@ public class Rs232LinePort : AbstractRs232Port, ILinePort, IModemPort
     }
 
     /// <summary>
-    /// Incoming serial data raises no event here; readers use Stream, which is the port's base
-    /// stream.
+    /// Incoming serial data is read here and raised as a DATA event carrying the bytes.
     /// </summary>
     protected internal override void HandleEvent(Object sender, SerialDataReceivedEventArgs serialDataReceivedEventArgs)
     {
+        byte[] buf = new byte[1024];
+        int len = this.SerialPort.Read(buf, 0, Math.Min(buf.Length, this.SerialPort.BytesToRead));
+        LineEvent evt = new LineEvent(this, LineEvent.DATA, false, true, buf, len);
+
+        for (int i = 0; len > 0 && i < this._listeners.Count; i++)
+        {
+            ((ILineEventListener) this._listeners[i]).LineEvent(evt);
+        }
     }
 
     public int Handshake { get; set; }
