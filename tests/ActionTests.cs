@@ -32,19 +32,6 @@ namespace TcpSerSharp.Tests
 
     public class ActionTests
     {
-        private static Client Modem(int linePort, string actions)
-        {
-            int port = Harness.FreePort();
-            string dir = Harness.Start(Harness.Pool(port, linePort, "", actions));
-            File.WriteAllText(Path.Combine(dir, "pre.txt"), "[pre]");
-            File.WriteAllText(Path.Combine(dir, "post.txt"), "[post]");
-            File.WriteAllText(Path.Combine(dir, "hello.txt"), "hello caller");
-            Client dte = new Client(port);
-            dte.Send("ATE0\r");
-            dte.Expect("OK\r\n");
-            return dte;
-        }
-
         private static string Action(string type, string action, string direction, string content, string more = "")
         {
             return "<EventActionInfo type=\"" + type + "\" action=\"" + action + "\" direction=\"" + direction + "\" content=\"" + content + "\" " + more + "/>";
@@ -54,7 +41,10 @@ namespace TcpSerSharp.Tests
         public void FileActionsSendToTheDteAndTheCaller()
         {
             int line = Harness.FreePort();
-            using Client dte = Modem(line, Action("file", "pre_connect", "local", "pre.txt") + Action("file", "connect", "local", "post.txt", "iterations=\"2\"") + Action("file", "answer", "remote", "hello.txt"));
+            using Client dte = Harness.Modem(line, Action("file", "pre_connect", "local", "pre.txt") + Action("file", "connect", "local", "post.txt", "iterations=\"2\"") + Action("file", "answer", "remote", "hello.txt"));
+            File.WriteAllText("pre.txt", "[pre]");
+            File.WriteAllText("post.txt", "[post]");
+            File.WriteAllText("hello.txt", "hello caller");
             using Client caller = new Client(line);
             dte.Expect("RING", 9000);
             dte.Send("ATA\r");
@@ -67,7 +57,7 @@ namespace TcpSerSharp.Tests
         public void ExecActionSendsTheProgramsOutput()
         {
             int line = Harness.FreePort();
-            using Client dte = Modem(line, Action("exec", "ring", "local", "echo rang"));
+            using Client dte = Harness.Modem(line, Action("exec", "ring", "local", "echo rang"));
             using Client caller = new Client(line);
             dte.Expect("\r\nRING\r\nrang\n", 9000);
         }
@@ -82,7 +72,7 @@ namespace TcpSerSharp.Tests
             }
             int line = Harness.FreePort();
             using Server server = new Server();
-            using Client dte = Modem(line, actions);
+            using Client dte = Harness.Modem(line, actions);
             RecordingAction.Seen.Clear();
             dte.Send("ATD127.0.0.1:" + server.Port + "\r");
             dte.Expect("CONNECT\r\n");
@@ -105,7 +95,7 @@ namespace TcpSerSharp.Tests
         public void AsynchronousActionDoesNotHoldUpTheModem()
         {
             using Server server = new Server();
-            using Client dte = Modem(0, Action("exec", "pre_connect", "local", "sleep 3", "asynchronous=\"true\""));
+            using Client dte = Harness.Modem(0, Action("exec", "pre_connect", "local", "sleep 3", "asynchronous=\"true\""));
             Stopwatch watch = Stopwatch.StartNew();
             dte.Send("ATD127.0.0.1:" + server.Port + "\r");
             dte.Expect("CONNECT\r\n");
@@ -116,7 +106,7 @@ namespace TcpSerSharp.Tests
         public void FailingActionsAreLoggedAndTheModemCarriesOn()
         {
             using Server server = new Server();
-            using Client dte = Modem(0, Action("file", "connect", "local", "missing.txt") + Action("exec", "connect", "local", "no-such-program") + Action("java", "connect", "local", "No.Such.Type"));
+            using Client dte = Harness.Modem(0, Action("file", "connect", "local", "missing.txt") + Action("exec", "connect", "local", "no-such-program") + Action("java", "connect", "local", "No.Such.Type"));
             dte.Send("ATD127.0.0.1:" + server.Port + "\r");
             dte.Expect("CONNECT\r\n");
             using Client host = server.Accept();

@@ -4,22 +4,14 @@ namespace TcpSerSharp.Tests
 {
     public class CaptiveModemTests
     {
-        private static Client Start(Pty captive, int linePort = 0)
-        {
-            int port = Harness.FreePort();
-            Harness.Start(Harness.Pool(port, linePort, "<CaptiveModem type=\"rs232\" device=\"" + captive.ModemEnd + "\"/>"));
-            Client dte = new Client(port);
-            dte.Send("ATE0\r");
-            dte.Expect("OK\r\n");
-            return dte;
-        }
+        private static string Captive(Pty captive) => "<CaptiveModem type=\"rs232\" device=\"" + captive.ModemEnd + "\"/>";
 
         [Fact]
         public void CaptiveModemIsSetUpAtStart()
         {
             using Pty captive = new Pty();
             using Client far = captive.Dte();
-            using Client dte = Start(captive);
+            using Client dte = Harness.Modem(0, Captive(captive));
             Assert.Equal("", far.Expect("ATE0X0V0\r"));
             dte.Send("ATS0?\r");
             dte.Expect("000");
@@ -31,7 +23,7 @@ namespace TcpSerSharp.Tests
             using Pty captive = new Pty();
             using Client far = captive.Dte();
             int line = Harness.FreePort();
-            using Client dte = Start(captive, line);
+            using Client dte = Harness.Modem(line, Captive(captive));
             far.Expect("ATE0X0V0\r");
             captive.Inputs = "RI";
             dte.Expect("\r\nRING\r\n");

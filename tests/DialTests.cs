@@ -4,21 +4,11 @@ namespace TcpSerSharp.Tests
 {
     public class DialTests
     {
-        private static Client Modem(string extra = "", string phoneBook = "", string template = "")
-        {
-            int port = Harness.FreePort();
-            Harness.Start(Harness.Pool(port, 0, extra, template).Replace("<Settings>", "<Settings>" + phoneBook));
-            Client dte = new Client(port);
-            dte.Send("ATE0\r");
-            dte.Expect("OK\r\n");
-            return dte;
-        }
-
         [Fact]
         public void DialPassesBytesBothWaysUntilTheHostCloses()
         {
             using Server server = new Server();
-            using Client dte = Modem();
+            using Client dte = Harness.Modem();
             dte.Send("ATDT 127.0.0.1:" + server.Port + "\r");
             dte.Expect("\r\nCONNECT\r\n");
             using (Client host = server.Accept())
@@ -37,7 +27,7 @@ namespace TcpSerSharp.Tests
         public void TelnetOptionsAreAnsweredAndOnlyDataReachesTheDte()
         {
             using Server server = new Server();
-            using Client dte = Modem();
+            using Client dte = Harness.Modem();
             dte.Send("ATD127.0.0.1:" + server.Port + "\r");
             dte.Expect("CONNECT\r\n");
             using Client host = server.Accept();
@@ -50,7 +40,7 @@ namespace TcpSerSharp.Tests
         public void EscapeKeepsTheCallOnlineResumesItAndHangupEndsIt()
         {
             using Server server = new Server();
-            using Client dte = Modem("<Initialization>S12=10</Initialization>");
+            using Client dte = Harness.Modem(0, "<Initialization>S12=10</Initialization>");
             dte.Send("ATDT127.0.0.1:" + server.Port + "\r");
             dte.Expect("CONNECT\r\n");
             using Client host = server.Accept();
@@ -75,7 +65,7 @@ namespace TcpSerSharp.Tests
         [Fact]
         public void FailedDialsGiveErrorOrNoAnswer()
         {
-            using Client dte = Modem();
+            using Client dte = Harness.Modem();
             dte.Send("ATD \r");
             dte.Expect("\r\nERROR\r\n");
             dte.Send("ATDT127.0.0.1:" + Harness.FreePort() + "\r");
@@ -89,10 +79,10 @@ namespace TcpSerSharp.Tests
         {
             using Server global = new Server(), template = new Server(), own = new Server(), typed = new Server();
             string entry = "<Entry number=\"{0}\" value=\"127.0.0.1:{1}\"/>";
-            using Client dte = Modem(
+            using Client dte = Harness.Modem(0,
                 "<PhoneBook>" + string.Format(entry, "c", own.Port) + "</PhoneBook>",
-                "<PhoneBook>" + string.Format(entry, " A ", global.Port) + string.Format(entry, "b", 1) + string.Format(entry, "c", 1) + "<Entry number=\"127.0.0.1:" + typed.Port + "\" value=\"\"/></PhoneBook>",
-                "<PhoneBook>" + string.Format(entry, "B", template.Port) + string.Format(entry, "c", 1) + "</PhoneBook>");
+                "<PhoneBook>" + string.Format(entry, "B", template.Port) + string.Format(entry, "c", 1) + "</PhoneBook>",
+                "<PhoneBook>" + string.Format(entry, " A ", global.Port) + string.Format(entry, "b", 1) + string.Format(entry, "c", 1) + "<Entry number=\"127.0.0.1:" + typed.Port + "\" value=\"\"/></PhoneBook>");
             foreach ((string name, Server server) in new[] { ("a", global), ("T b", template), ("P C", own), ("127.0.0.1:" + typed.Port, typed) })
             {
                 dte.Send("ATD" + name + "\r");

@@ -37,6 +37,19 @@ namespace TcpSerSharp.Tests
         }
 
         /// <summary>
+        /// Starts a pool with one ip232 modem and returns its DTE, echo off.
+        /// </summary>
+        public static Client Modem(int linePort = 0, string extra = "", string template = "", string phoneBook = "")
+        {
+            int port = FreePort();
+            Start(Pool(port, linePort, extra, template).Replace("<Settings>", "<Settings>" + phoneBook));
+            Client dte = new Client(port);
+            dte.Send("ATE0\r");
+            dte.Expect("OK\r\n");
+            return dte;
+        }
+
+        /// <summary>
         /// A pool with one ip232 modem on the given port; extra goes inside the Modem element.
         /// </summary>
         public static string Pool(int modemPort, int linePort = 0, string extra = "", string template = "")

@@ -5,21 +5,11 @@ namespace TcpSerSharp.Tests
 {
     public class IncomingCallTests
     {
-        private static Client Modem(int linePort, string extra = "", string template = "")
-        {
-            int port = Harness.FreePort();
-            Harness.Start(Harness.Pool(port, linePort, extra, template));
-            Client dte = new Client(port);
-            dte.Send("ATE0\r");
-            dte.Expect("OK\r\n");
-            return dte;
-        }
-
         [Fact]
         public void RingAnswerAndHangupEitherSide()
         {
             int line = Harness.FreePort();
-            using Client dte = Modem(line);
+            using Client dte = Harness.Modem(line);
             using (Client caller = new Client(line))
             {
                 dte.Expect("\r\nRING\r\n", 9000);
@@ -49,7 +39,7 @@ namespace TcpSerSharp.Tests
         public void AutoAnswerOnTheConfiguredRing()
         {
             int line = Harness.FreePort();
-            using Client dte = Modem(line, "<Initialization>S0=2</Initialization>");
+            using Client dte = Harness.Modem(line, "<Initialization>S0=2</Initialization>");
             using Client caller = new Client(line);
             dte.Expect("\r\nRING\r\n", 9000);
             Assert.Equal("", dte.Expect("\r\nRING\r\n", 9000));
@@ -62,7 +52,7 @@ namespace TcpSerSharp.Tests
         public void WaitingModemTakesTheCallAtOnceAndAByteEndsTheWait()
         {
             int line = Harness.FreePort();
-            using Client dte = Modem(line);
+            using Client dte = Harness.Modem(line);
             dte.Send("ATA\r");
             dte.Send("q");
             dte.Expect("\r\nNO CARRIER\r\n");
@@ -77,7 +67,7 @@ namespace TcpSerSharp.Tests
         {
             int line = Harness.FreePort(), second = Harness.FreePort();
             string busy = "<EventActionInfo type=\"file\" action=\"busy\" direction=\"remote\" content=\"busy.txt\"/>";
-            using Client dte = Modem(line, "</Modem><Modem type=\"ip232\" device=\"" + second + "\">", busy);
+            using Client dte = Harness.Modem(line, "</Modem><Modem type=\"ip232\" device=\"" + second + "\">", busy);
             File.WriteAllText("busy.txt", "all lines busy");
             using Client dte2 = new Client(second);
             using Client first = new Client(line);
