@@ -54,6 +54,7 @@ namespace TcpSerSharp.Tests
             int line = Harness.FreePort();
             using Client dte = Harness.Modem(line);
             dte.Send("ATA\r");
+            Assert.Equal("", dte.Drain());
             dte.Send("q");
             dte.Expect("\r\nNO CARRIER\r\n");
             dte.Send("ATA\r");
@@ -72,10 +73,12 @@ namespace TcpSerSharp.Tests
             using Client dte2 = new Client(second);
             using Client first = new Client(line);
             dte.Expect("RING", 9000);
+            System.Threading.Thread.Sleep(300);
             using (Client caller = new Client(line))
             {
                 dte2.Expect("RING", 9000);
             }
+            System.Threading.Thread.Sleep(300);
             using Client refused = new Client(line);
             refused.WaitClosed();
             Assert.Equal("all lines busy", refused.Drain(0));

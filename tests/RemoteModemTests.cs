@@ -35,6 +35,7 @@ namespace TcpSerSharp.Tests
             using Server server = new Server(), gone = new Server();
             int port = Harness.FreePort();
             new Rs232Forwarder(new Rs232DcePort(pty.ModemEnd, 38400), port);
+            new Client(port).Dispose();
             Harness.Start("<Settings><ModemPool><Line port=\"0\"/><Modem type=\"remote232\" device=\"127.0.0.1:" + port
                 + "\"/><Modem type=\"remote232\" device=\"127.0.0.1:" + gone.Port + "\"/></ModemPool></Settings>");
             gone.Accept().Dispose();
