@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using log4net;
 using TcpSerSharp.hayes.cmd;
-using TcpSerSharp.io;
 
 namespace TcpSerSharp.hayes
 {
