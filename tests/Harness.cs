@@ -195,7 +195,7 @@ namespace TcpSerSharp.Tests
                     lock (_got) _got.Append(Encoding.Latin1.GetString(buf, 0, n));
                 }
             }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            catch (Exception)
             {
             }
             lock (_got) _closed = true;
