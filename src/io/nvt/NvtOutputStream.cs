@@ -8,7 +8,7 @@ namespace TcpSerSharp.io.nvt
     /// </summary>
     public class NvtOutputStream : Stream
     {
-        private readonly Stream _os;
+        protected readonly Stream _os;
 
         public NvtOutputStream(Stream os)
         {
