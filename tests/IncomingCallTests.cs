@@ -36,6 +36,27 @@ namespace TcpSerSharp.Tests
         }
 
         [Fact]
+        public void CallerLeavingBeforeTheAnswerFreesTheModem()
+        {
+            int line = Harness.FreePort();
+            using Client dte = Harness.Modem(line);
+            using (Client caller = new Client(line))
+            {
+                dte.Expect("\r\nRING\r\n", 9000);
+            }
+            dte.Drain(1000);
+            Assert.Equal("", dte.Drain(5000));
+            using Client second = new Client(line);
+            dte.Expect("\r\nRING\r\n", 9000);
+            dte.Send("ATA\r");
+            dte.Expect("\r\nCONNECT\r\n");
+            second.Send("hello");
+            dte.Expect("hello");
+            dte.Send("back");
+            second.Expect("back");
+        }
+
+        [Fact]
         public void AutoAnswerOnTheConfiguredRing()
         {
             int line = Harness.FreePort();
@@ -74,10 +95,8 @@ namespace TcpSerSharp.Tests
             using Client first = new Client(line);
             dte.Expect("RING", 9000);
             System.Threading.Thread.Sleep(300);
-            using (Client caller = new Client(line))
-            {
-                dte2.Expect("RING", 9000);
-            }
+            using Client caller = new Client(line);
+            dte2.Expect("RING", 9000);
             System.Threading.Thread.Sleep(300);
             using Client refused = new Client(line);
             refused.WaitClosed();

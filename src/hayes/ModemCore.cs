@@ -127,8 +127,8 @@ namespace TcpSerSharp.hayes
         }
 
         /// <summary>
-        /// Takes a call as the ringing line when on hook with no line, or answers it at once when
-        /// waiting for a call.
+        /// Takes a call as the ringing line when on hook with no line, and starts it, or answers it
+        /// at once when waiting for a call.
         /// </summary>
         public virtual bool AcceptCall(ILinePort call)
         {
@@ -141,6 +141,7 @@ namespace TcpSerSharp.hayes
 
                 LinePort = call;
                 _toStart = call;
+                StartLine();
                 _ringing = true;
 
                 if (_waitingForCall)
@@ -295,6 +296,15 @@ namespace TcpSerSharp.hayes
                         {
                             Hangup();
                             SendResponse(CommandResponse.NO_CARRIER);
+                        }
+                        else if (_ringing && !@event.NewValue)
+                        {
+                            // The caller left before the answer: the line is let go, and on hook
+                            // Hangup only puts back a captive line.
+                            LinePort = null;
+                            _ringing = false;
+                            _cfg.SetRegister(1, 0);
+                            Hangup();
                         }
                         break;
                     case LineEvent.RINGING:
