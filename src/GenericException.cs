@@ -37,10 +37,10 @@ namespace TcpSerSharp
         /// <param name="error">error message</param>
         /// <param name="t">the inner exception</param>
         public GenericException(System.String error, System.Exception t)
-            : base(error)
+            : base(error, t)
         {
-            // The inner exception is stored here and not passed to the base constructor, so
-            // InnerException stays null.
+            // The inner exception is also passed to the base constructor, so InnerException
+            // carries it.
             _exception = t;
         }
     }

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Net.Sockets;
 using Xunit;
 
 namespace TcpSerSharp.Tests
@@ -31,6 +32,23 @@ namespace TcpSerSharp.Tests
                 dte.Send("AT\r");
                 dte.Expect("\r\nOK\r\n");
             }
+        }
+
+        [Fact]
+        public void Ip232OutlivesATakenPortAndADteDroppingAbruptly()
+        {
+            using Server server = new Server(), taken = new Server();
+            int port = Harness.FreePort();
+            Harness.Start(Harness.Pool(port, 0, "</Modem><Modem type=\"ip232\" device=\"" + taken.Port + "\">"));
+            TcpClient dropped = Client.Connect(port);
+            dropped.Client.Send(System.Text.Encoding.Latin1.GetBytes("ATD127.0.0.1:" + server.Port + "\r"));
+            using Client host = server.Accept();
+            System.Threading.Thread.Sleep(300);
+            dropped.Client.Close(0);
+            host.WaitClosed();
+            using Client next = new Client(port);
+            next.Send("AT\r");
+            next.Expect("OK\r\n");
         }
 
         [Fact]

@@ -169,7 +169,7 @@ namespace TcpSerSharp.Tests
             new Thread(Read) { IsBackground = true }.Start();
         }
 
-        private static TcpClient Connect(int port)
+        public static TcpClient Connect(int port)
         {
             for (int i = 0; ; i++)
             {

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Net.Sockets;
+using TcpSerSharp.tcpser4j;
 using Xunit;
 
 namespace TcpSerSharp.Tests
@@ -54,6 +56,19 @@ namespace TcpSerSharp.Tests
             dte.Expect("hello");
             dte.Send("back");
             second.Expect("back");
+        }
+
+        [Fact]
+        public void StoppedServiceTakesNoMoreCalls()
+        {
+            int line = Harness.FreePort();
+            using Client dte = Harness.Modem(line);
+            using (Client caller = new Client(line))
+            {
+                dte.Expect("RING", 9000);
+            }
+            new TcpSerial().Stop();
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", line));
         }
 
         [Fact]

@@ -72,10 +72,17 @@ namespace TcpSerSharp.tcpser4j
                         Dtr = true;
 
                         // Every chunk read is forwarded to listeners as a data event until the
-                        // socket closes or a read returns 0.
-                        while (socket.Connected && (pos = _is.Read(buf, 0, buf.Length)) > 0)
+                        // socket closes, a read returns 0 or the client drops the connection.
+                        try
                         {
-                            SendEvent(new DceEvent(this, 1, false, true, buf, pos));
+                            while (socket.Connected && (pos = _is.Read(buf, 0, buf.Length)) > 0)
+                            {
+                                SendEvent(new DceEvent(this, 1, false, true, buf, pos));
+                            }
+                        }
+                        catch (IOException e)
+                        {
+                            _log.Error(e);
                         }
 
                         Dtr = false;
@@ -94,6 +101,10 @@ namespace TcpSerSharp.tcpser4j
                     });
                 }
                 catch (IOException e)
+                {
+                    _log.Error(e);
+                }
+                catch (SocketException e)
                 {
                     _log.Error(e);
                 }

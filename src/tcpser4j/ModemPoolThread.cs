@@ -21,6 +21,8 @@ namespace TcpSerSharp.tcpser4j
 
         private int _socketPort = 0;
         private Thread _thread;
+        private TcpListener _ssock;
+        private bool _bTerminated = false;
         internal ArrayList AlModems = new ArrayList();
         internal EventActionList DefActionList = new EventActionList();
 
@@ -250,54 +252,64 @@ namespace TcpSerSharp.tcpser4j
             try
             {
                 // Listens on all interfaces for incoming calls; each accepted call is offered to a
-                // modem.
-                TcpListener ssock = new TcpListener(new IPEndPoint(IPAddress.Any, _socketPort));
-                ssock.Start();
-
-                ssock.AcceptSocketAsync().ContinueWith(task =>
+                // modem. The listener is made once and stays open between calls.
+                if (_ssock == null)
                 {
-                    ModemCore modem;
+                    _ssock = new TcpListener(new IPEndPoint(IPAddress.Any, _socketPort));
+                    _ssock.Start();
+                }
 
-                    Socket socket = task.Result;
-                    ipCall = new TcpPort(socket);
-                    modem = null;
-
-                    // First pass: modems explicitly waiting for a call get priority.
-                    for (int i = 0, MODEMsize = AlModems.Count; modem == null && i < MODEMsize; i++)
+                _ssock.AcceptSocketAsync().ContinueWith(task =>
+                {
+                    try
                     {
-                        var alModem = (ExtModemCore)AlModems[i];
+                        ModemCore modem;
 
-                        if (alModem.WaitingForCall && alModem.AcceptCall(ipCall))
+                        Socket socket = task.Result;
+                        ipCall = new TcpPort(socket);
+                        modem = null;
+
+                        // First pass: modems explicitly waiting for a call get priority.
+                        for (int i = 0, MODEMsize = AlModems.Count; modem == null && i < MODEMsize; i++)
                         {
-                            modem = (ModemCore)alModem;
+                            var alModem = (ExtModemCore)AlModems[i];
+
+                            if (alModem.WaitingForCall && alModem.AcceptCall(ipCall))
+                            {
+                                modem = (ModemCore)alModem;
+                            }
+                        }
+
+                        // Second pass: any on-hook modem may take the call.
+                        for (int i = 0, MODEMsize = AlModems.Count; modem == null && i < MODEMsize; i++)
+                        {
+                            var alModem = (ExtModemCore)AlModems[i];
+
+                            if (!alModem.OffHook && alModem.AcceptCall(ipCall))
+                            {
+                                modem = (ModemCore)alModem;
+                            }
+                        }
+
+                        if (modem == null)
+                        {
+                            CheckedOutputStream tcpOut = ipCall.OutputStream;
+
+                            // When no modem takes the call, the busy event runs with direction 1 and
+                            // then DTR is dropped on the caller.
+                            DefActionList.Execute(new ModemEvent(ipCall, 8), 1);
+
+                            ipCall.Dtr = false;
                         }
                     }
-
-                    // Second pass: any on-hook modem may take the call.
-                    for (int i = 0, MODEMsize = AlModems.Count; modem == null && i < MODEMsize; i++)
+                    catch (Exception e) when (!_bTerminated)
                     {
-                        var alModem = (ExtModemCore)AlModems[i];
-
-                        if (!alModem.OffHook && alModem.AcceptCall(ipCall))
-                        {
-                            modem = (ModemCore)alModem;
-                        }
+                        // A failed accept or call is logged and the next call is awaited; once the
+                        // pool is terminated, the stopped listener's failure ends the loop.
+                        _log.Error(e);
                     }
 
-                    if (modem == null)
-                    {
-                        CheckedOutputStream tcpOut = ipCall.OutputStream;
-
-                        // When no modem takes the call, the busy event runs with direction 1 and
-                        // then DTR is dropped on the caller.
-                        DefActionList.Execute(new ModemEvent(ipCall, 8), 1);
-
-                        ipCall.Dtr = false;
-                    }
-
-                    // The listener is stopped and recreated on each call, so there is a short gap
-                    // with nothing listening on the port.
-                    ssock.Stop();
+                    // A short pause before the next accept.
                     Thread.Sleep(100);
                     Run();
                 });
@@ -310,12 +322,13 @@ namespace TcpSerSharp.tcpser4j
 
         public virtual void AddActions(EventActionList store, ModemInfo modem)
         {
-            // The action code is not reset per entry, so an unsupported action such as inactivity
-            // keeps the previous entry's code.
             int action = 0;
 
             for (int i = 0, EVENTsize = modem.EventActionSize; i < EVENTsize; i++)
             {
+                // The action code is reset per entry, so an unsupported action such as inactivity
+                // gets code 0, which no event has.
+                action = 0;
                 EventActionInfo eventaction = modem.getEventAction(i);
                 int direction;
                 // Only local maps to direction 0; every other direction maps to 1.
@@ -431,6 +444,9 @@ namespace TcpSerSharp.tcpser4j
 
         public void Terminate()
         {
+            _bTerminated = true;
+            _ssock?.Stop();
+
             if (_thread.IsAlive)
             {
                 _thread.Abort();

@@ -123,7 +123,7 @@ public class RemoteDcePort : IDcePort, IModemPort
                     {
                         RemoteDceInputStream remote = new RemoteDceInputStream(this._ns);
                         remote.AddEventListener(this._dceEventListener);
-                        inputStream = remote;
+                        inputStream = this._is = remote;
                         // Read returns 0 at end of stream, which ends the loop and leads to the
                         // socket being closed in the finally block.
                         while ((c = inputStream.Read(buf, 0, 1)) > 0)

@@ -71,6 +71,7 @@ public class TcpPort : ILinePort, IModemPort
         catch (Exception e)
         {
             TcpPort._log.Error(e);
+            this._sock?.Close();
             throw new LineNotAnsweringException(
                 "Connnection to " + host + " refused", e);
         }

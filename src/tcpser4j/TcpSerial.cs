@@ -34,7 +34,9 @@ public class TcpSerial
         for (; i < size; i++)
         {
             entry = pb.getEntry(i);
-            p[entry.Number.Trim().ToLower()] = entry.Value;
+            // An entry without a number has nothing to dial by and is skipped.
+            if (entry.Number != null)
+                p[entry.Number.Trim().ToLower()] = entry.Value;
         }
     }
 
@@ -63,7 +65,10 @@ public class TcpSerial
         {
             reader = new StreamReader(config);
             doc = new XmlDocument();
-            doc.Load(reader);
+            using (reader)
+            {
+                doc.Load(reader);
+            }
             set = Settings.Instance.Init(doc.DocumentElement);
             doc = null;
 
