@@ -100,6 +100,7 @@ public class RemoteDcePort : IDcePort, IModemPort
         catch (Exception e)
         {
             RemoteDcePort._log.Error(e);
+            this._sock?.Close();
             throw new PortException("Host unknown", e);
         }
     }
