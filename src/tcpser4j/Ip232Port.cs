@@ -63,7 +63,7 @@ namespace TcpSerSharp.tcpser4j
                         int pos;
 
                         Socket socket = task.Result;
-                        _is = new NetworkStreamHelper(socket);
+                        _is = new NetworkStream(socket, true);
 
                         // Writes go nowhere until a client is connected and the stream is
                         // attached.

@@ -30,7 +30,7 @@ public class RemoteDcePort : IDcePort, IModemPort
     private CheckedOutputStream _cos;
     private IRemoteDceEventListener _dceEventListener;
     private int _Handshake;
-    private NetworkStreamHelper _ns;
+    private NetworkStream _ns;
     private System.Collections.ArrayList _listeners = new System.Collections.ArrayList();
     private bool _bRi = false;
     private bool _bDsr = false;
@@ -95,7 +95,7 @@ public class RemoteDcePort : IDcePort, IModemPort
                 new IPEndPoint(
                     Dns.GetHostAddresses(this._sHost).FirstOrDefault(), this._iPort)
             );
-            this._ns = new NetworkStreamHelper(this._sock);
+            this._ns = new NetworkStream(this._sock, true);
         }
         catch (Exception e)
         {

@@ -128,7 +128,7 @@ public class Rs232Forwarder
                 // time.
                 this._listenSock.Start();
                 tcp = this._listenSock.AcceptSocket();
-                this._ns = new NetworkStreamHelper(tcp);
+                this._ns = new NetworkStream(tcp, true);
                 var remDce = new RemoteDceInputStream(new LogStream(this._ns, "TCP/IP In"));
                 remDce.AddEventListener(this._rdceEventListener);
 

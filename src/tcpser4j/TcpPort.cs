@@ -64,7 +64,7 @@ public class TcpPort : ILinePort, IModemPort
                 ProtocolType.IP);
                 
             this._sock.Connect(sockAddr);
-            this._ns = new NetworkStreamHelper(this._sock);
+            this._ns = new NetworkStream(this._sock, true);
 
             this._os = new NvtOutputStream(this._ns);
         }
@@ -88,7 +88,7 @@ public class TcpPort : ILinePort, IModemPort
     /// </summary>
     public TcpPort(System.Net.Sockets.Socket socket)
     {
-            this._ns = new NetworkStreamHelper(socket);
+            this._ns = new NetworkStream(socket, true);
             this._sock = socket;
 
             try
