@@ -411,7 +411,7 @@ namespace TcpSerSharp.hayes
 
                         try
                         {
-                            byte[] arg = StringHelperClass.GetBytes(line.Substring(i));
+                            byte[] arg = Encoding.Latin1.GetBytes(line.Substring(i));
                             cmd.Parse(arg, 0, arg.Length);
                         }
                         catch (CommandException)
@@ -616,7 +616,7 @@ namespace TcpSerSharp.hayes
         {
             if (_output)
             {
-                Write(_dcePort, StringHelperClass.GetBytes(text), 0, text.Length);
+                Write(_dcePort, Encoding.Latin1.GetBytes(text), 0, text.Length);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 using log4net;
 using TcpSerSharp.hayes;
 using TcpSerSharp.hayes.cmd;
@@ -41,7 +42,7 @@ namespace TcpSerSharp.tcpser4j
 
                 try
                 {
-                    newCmd.Parse(StringHelperClass.GetBytes(val), 0, val.Length);
+                    newCmd.Parse(Encoding.Latin1.GetBytes(val), 0, val.Length);
                 }
                 catch (CommandException e)
                 {
@@ -105,7 +106,7 @@ namespace TcpSerSharp.tcpser4j
                 {
                     // Sends ATE0X0V0 and CR to the captive modem; the byte count is taken from the
                     // command string's length.
-                    _captivePort.OutputStream.Write((new List<byte>(StringHelperClass.GetBytes("ATE0X0V0\r"))).ToArray(), 0, "ATE0X0V0\r".Length);
+                    _captivePort.OutputStream.Write(Encoding.Latin1.GetBytes("ATE0X0V0\r"), 0, "ATE0X0V0\r".Length);
 
                     // The captive port becomes the line only when no other line is set.
                     if (LinePort == null)

@@ -105,7 +105,7 @@ namespace TcpSerSharp.tcpser4j
                     _log.Info("Initializing modem " + m.Type + ":" + m.Device);
                     try
                     {
-                        core.ParseData(StringHelperClass.GetBytes(buf.ToString()), buf.Length);
+                        core.ParseData(Encoding.Latin1.GetBytes(buf.ToString()), buf.Length);
                     }
                     catch (System.IO.IOException e)
                     {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using TcpSerSharp.hayes;
 using TcpSerSharp.io;
@@ -163,7 +164,7 @@ public class TcpPort : ILinePort, IModemPort
                 
             while (this._bRunning && this._sock.Connected && (read = inputStream.Read(buffer, 0, buffer.Length)) > 0)
             {
-                TcpPort._log.Debug(StringHelperClass.NewString(
+                TcpPort._log.Debug(Encoding.Latin1.GetString(
                     buffer, 0, read));
                 this.SendEvent(new LineEvent(
                     this, LineEvent.DATA, false, true, buffer, read));

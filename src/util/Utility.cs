@@ -113,7 +113,7 @@ namespace TcpSerSharp.util
 
         public static void Main(string[] args)
         {
-            System.Console.Write(dumpHex(StringHelperClass.GetBytes("Hi there, this is Sam\n")));
+            System.Console.Write(dumpHex(Encoding.Latin1.GetBytes("Hi there, this is Sam\n")));
             System.Console.WriteLine("HI");
         }
 

@@ -1,3 +1,5 @@
+using System.Text;
+
 namespace TcpSerSharp.hayes.cmd
 {
     /// <summary>
@@ -14,7 +16,7 @@ namespace TcpSerSharp.hayes.cmd
 
         public virtual void Parse(byte[] data, int start, int len)
         {
-            string s = StringHelperClass.NewString(data, start, len);
+            string s = Encoding.Latin1.GetString(data, start, len);
             int i = 0;
 
             while (i < s.Length && "TtPp".IndexOf(s[i]) >= 0)
