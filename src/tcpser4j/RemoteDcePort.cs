@@ -43,7 +43,7 @@ public class RemoteDcePort : IDcePort, IModemPort
     /// </summary>
     public RemoteDcePort(string host, int port, int speed)
     {
-            this._dceEventListener = new RemoteDceEventListenerAnonymousInnerClassHelper(this);
+            this._dceEventListener = new RemoteDceListener(this);
             
         this._sHost = host;
         this._iPort = port;
@@ -289,11 +289,11 @@ public class RemoteDcePort : IDcePort, IModemPort
         }
     }
 
-    private class RemoteDceEventListenerAnonymousInnerClassHelper : IRemoteDceEventListener
+    private class RemoteDceListener : IRemoteDceEventListener
     {
         internal RemoteDcePort Source;
 
-        public RemoteDceEventListenerAnonymousInnerClassHelper(RemoteDcePort port)
+        public RemoteDceListener(RemoteDcePort port)
         {
             this.Source = port;
         }
