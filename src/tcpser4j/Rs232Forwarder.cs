@@ -31,8 +31,8 @@ public class Rs232Forwarder
     public Rs232Forwarder(IDcePort dcePort, int ipPort)
     {
             
-        this._dceEventListener = new DceEventListenerAnonymousInnerClassHelper(this);
-        this._rdceEventListener = new RemoteDceEventListenerAnonymousInnerClassHelper(this);
+        this._dceEventListener = new DceListener(this);
+        this._rdceEventListener = new RemoteDceListener(this);
             
         this._dcePort = dcePort;
         try
@@ -44,11 +44,7 @@ public class Rs232Forwarder
             this._is = new LogStream(dcePort.InputStream, "Serial In");
             this._cos = new CheckedOutputStream();
 
-            this._os = new
-                RemoteDceOutputStream(new
-                    CheckedOutputStream(
-                        new LogStream(this._cos, "TCP/IP Out")
-                    ).OutputStream);
+            this._os = new RemoteDceOutputStream(new LogStream(this._cos, "TCP/IP Out"));
 
             this._thread = new Thread(new ThreadStart(this.Run))
             {
@@ -198,11 +194,11 @@ public class Rs232Forwarder
         }
     }
 
-    private class DceEventListenerAnonymousInnerClassHelper : IDceEventListener
+    private class DceListener : IDceEventListener
     {
         public Rs232Forwarder Source;
 
-        public DceEventListenerAnonymousInnerClassHelper(Rs232Forwarder source)
+        public DceListener(Rs232Forwarder source)
         {
             this.Source = source;
         }
@@ -213,11 +209,11 @@ public class Rs232Forwarder
         }
     }
 
-    private class RemoteDceEventListenerAnonymousInnerClassHelper : IRemoteDceEventListener
+    private class RemoteDceListener : IRemoteDceEventListener
     {
         public Rs232Forwarder Source;
 
-        public RemoteDceEventListenerAnonymousInnerClassHelper(Rs232Forwarder source)
+        public RemoteDceListener(Rs232Forwarder source)
         {
             this.Source = source;
         }
