@@ -11,6 +11,7 @@ namespace TcpSerSharp.hayes
         public const int RING = 5;
         public const int CONNECT = 6;
         public const int HANGUP = 7;
+        public const int BUSY = 8;
         public const int NO_ANSWER = 9;
         public const int ON_HOOK = 11;
         public const int PRE_ANSWER = 14;

@@ -65,7 +65,7 @@ namespace TcpSerSharp.tcpser4j
                     {
                         // A value of 0 turns handshaking off; any other value selects RTS plus
                         // XON/XOFF.
-                        case ParityNone:
+                        case 0:
                             SerialPort.Handshake = System.IO.Ports.Handshake.None;
                             break;
                         default:

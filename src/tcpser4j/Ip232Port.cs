@@ -77,7 +77,7 @@ namespace TcpSerSharp.tcpser4j
                         {
                             while (socket.Connected && (pos = _is.Read(buf, 0, buf.Length)) > 0)
                             {
-                                SendEvent(new DceEvent(this, 1, false, true, buf, pos));
+                                SendEvent(new DceEvent(this, DceEvent.DATA, false, true, buf, pos));
                             }
                         }
                         catch (IOException e)
@@ -89,7 +89,7 @@ namespace TcpSerSharp.tcpser4j
 
                         // After the client leaves, one more event is sent with old value true and
                         // new value false.
-                        SendEvent(new DceEvent(this, 4, true, false, new byte[1024], 0));
+                        SendEvent(new DceEvent(this, DceEvent.DSR, true, false, new byte[1024], 0));
 
                         socket.Close();
                         _os.OutputStream = null;
@@ -122,7 +122,7 @@ namespace TcpSerSharp.tcpser4j
                 // An event is raised only on a real change, and it carries the old and new values.
                 if (value != _bDtr)
                 {
-                    SendEvent(new DceEvent(this, 4, _bDtr, value, new byte[1024], 0));
+                    SendEvent(new DceEvent(this, DceEvent.DSR, _bDtr, value, new byte[1024], 0));
                 }
 
                 _bDtr = value;

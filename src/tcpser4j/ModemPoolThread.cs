@@ -51,7 +51,7 @@ namespace TcpSerSharp.tcpser4j
                     TcpSerial.BuildPhoneBook(template.PhoneBook, pb);
             }
 
-            for (int i = 0, MODEMsize = pool.ModemSize; i < MODEMsize; i++)
+            for (int i = 0, modemCount = pool.ModemSize; i < modemCount; i++)
             {
                 ModemInfo m = pool.getModem(i);
                 IDcePort port = GetPort(template, m);
@@ -86,15 +86,15 @@ namespace TcpSerSharp.tcpser4j
 
                     if (template != null)
                     {
-                        int INITsize = template.InitializationSize;
-                        for (int h = 0; h < INITsize; h++)
+                        int templateInitCount = template.InitializationSize;
+                        for (int h = 0; h < templateInitCount; h++)
                         {
                             buf.Append(template.getInitialization(h));
                         }
                     }
 
-                    int MymmINITsize = m.InitializationSize;
-                    for (int j = 0; j < MymmINITsize; j++)
+                    int modemInitCount = m.InitializationSize;
+                    for (int j = 0; j < modemInitCount; j++)
                     {
                         buf.Append(m.getInitialization(j));
                     }
@@ -124,8 +124,6 @@ namespace TcpSerSharp.tcpser4j
                     core.Output = true;
                     core.AddEventListener(new ExtModemEventListener(modemActions));
                     AlModems.Add(core);
-                    // The port is dropped here and reused as a local only.
-                    port = null;
                 }
             }
 
@@ -270,34 +268,32 @@ namespace TcpSerSharp.tcpser4j
                         modem = null;
 
                         // First pass: modems explicitly waiting for a call get priority.
-                        for (int i = 0, MODEMsize = AlModems.Count; modem == null && i < MODEMsize; i++)
+                        for (int i = 0, modemCount = AlModems.Count; modem == null && i < modemCount; i++)
                         {
                             var alModem = (ExtModemCore)AlModems[i];
 
                             if (alModem.WaitingForCall && alModem.AcceptCall(ipCall))
                             {
-                                modem = (ModemCore)alModem;
+                                modem = alModem;
                             }
                         }
 
                         // Second pass: any on-hook modem may take the call.
-                        for (int i = 0, MODEMsize = AlModems.Count; modem == null && i < MODEMsize; i++)
+                        for (int i = 0, modemCount = AlModems.Count; modem == null && i < modemCount; i++)
                         {
                             var alModem = (ExtModemCore)AlModems[i];
 
                             if (!alModem.OffHook && alModem.AcceptCall(ipCall))
                             {
-                                modem = (ModemCore)alModem;
+                                modem = alModem;
                             }
                         }
 
                         if (modem == null)
                         {
-                            CheckedOutputStream tcpOut = ipCall.OutputStream;
-
                             // When no modem takes the call, the busy event runs with direction 1 and
                             // then DTR is dropped on the caller.
-                            DefActionList.Execute(new ModemEvent(ipCall, 8), 1);
+                            DefActionList.Execute(new ModemEvent(ipCall, ModemEvent.BUSY), 1);
 
                             ipCall.Dtr = false;
                         }
@@ -324,7 +320,7 @@ namespace TcpSerSharp.tcpser4j
         {
             int action = 0;
 
-            for (int i = 0, EVENTsize = modem.EventActionSize; i < EVENTsize; i++)
+            for (int i = 0, eventCount = modem.EventActionSize; i < eventCount; i++)
             {
                 // The action code is reset per entry, so an unsupported action such as inactivity
                 // gets code 0, which no event has.
@@ -343,50 +339,50 @@ namespace TcpSerSharp.tcpser4j
 
                 if (eventaction.Action.Equals(ActionList.VALUE_off_hook))
                 {
-                    action = 1;
+                    action = ModemEvent.OFF_HOOK;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_on_hook))
                 {
-                    action = 11;
+                    action = ModemEvent.ON_HOOK;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_pre_answer))
                 {
-                    action = 14;
+                    action = ModemEvent.PRE_ANSWER;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_answer))
                 {
-                    action = 2;
+                    action = ModemEvent.ANSWER;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_busy))
                 {
-                    action = 8;
+                    action = ModemEvent.BUSY;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_pre_connect))
                 {
-                    action = 15;
+                    action = ModemEvent.PRE_CONNECT;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_connect))
                 {
-                    action = 6;
+                    action = ModemEvent.CONNECT;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_inactivity))
                 { // Not Supported right now
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_no_answer))
                 {
-                    action = 9;
+                    action = ModemEvent.NO_ANSWER;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_dial))
                 {
-                    action = 3;
+                    action = ModemEvent.DIAL;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_ring))
                 {
-                    action = 5;
+                    action = ModemEvent.RING;
                 }
                 else if (eventaction.Action.Equals(ActionList.VALUE_hangup))
                 {
-                    action = 7;
+                    action = ModemEvent.HANGUP;
                 }
 
                 int iterations;
@@ -437,8 +433,6 @@ namespace TcpSerSharp.tcpser4j
                 {
                     store.Add(newaction);
                 }
-
-                newaction = null;
             }
         }
 
