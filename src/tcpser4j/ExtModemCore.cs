@@ -24,7 +24,6 @@ namespace TcpSerSharp.tcpser4j
 
         public override CommandResponse Dial(DialCommand cmd)
         {
-            CommandResponse resp = null;
             DialCommand newCmd;
             // Phone book keys are matched trimmed and lower-cased, so entries must be stored in
             // that form to be found.

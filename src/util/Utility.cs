@@ -36,22 +36,22 @@ namespace TcpSerSharp.util
             char[] ascii = new char[16];
 
             int pos = start;
-            int len2 = 0;
+            int offset = 0;
 
             int mod;
 
-            while (len2 < len)
+            while (offset < len)
             {
-                mod = len2 & 0xF;
+                mod = offset & 0xF;
 
                 if (mod == 0)
                 {
                     // The offset counts from start, not from the start of the array, and uses only
                     // four hex digits.
-                    buf.Append(_hexTable[(len2 >> 12) & 0xF]);
-                    buf.Append(_hexTable[(len2 >> 8) & 0xF]);
-                    buf.Append(_hexTable[(len2 >> 4) & 0xF]);
-                    buf.Append(_hexTable[len2 & 0xF]);
+                    buf.Append(_hexTable[(offset >> 12) & 0xF]);
+                    buf.Append(_hexTable[(offset >> 8) & 0xF]);
+                    buf.Append(_hexTable[(offset >> 4) & 0xF]);
+                    buf.Append(_hexTable[offset & 0xF]);
                     buf.Append("|");
                 }
                 else if (mod == 8)
@@ -79,14 +79,14 @@ namespace TcpSerSharp.util
                     buf.Append("|\n");
                 }
 
-                len2++;
+                offset++;
                 pos++;
             }
 
             // A short last row is padded with blanks so its ASCII column lines up.
-            if ((len2 & 0xF) != 0)
+            if ((offset & 0xF) != 0)
             {
-                int y = len2 & 0xF;
+                int y = offset & 0xF;
 
                 for (; y < 16; y++)
                 {

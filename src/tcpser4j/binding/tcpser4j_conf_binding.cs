@@ -143,9 +143,7 @@ namespace TcpSerSharp.tcpser4j.binding {
       /// </summary>
       public virtual bool validate()
       {
-         bool bRes=true;
-
-         return bRes;
+         return true;
       }
 
       public virtual void readXML(XmlElement el)
@@ -173,11 +171,11 @@ namespace TcpSerSharp.tcpser4j.binding {
          {
             // The class and property names go to the converter along with the text. A present but
             // empty "iterations" attribute still reaches the parser.
-            this.Iterations = (Nullable<int>)_TypeConverter.ParseInteger(el.Attributes["iterations"].InnerText, "EventActionInfo", "Iterations");
+            this.Iterations = _TypeConverter.ParseInteger(el.Attributes["iterations"].InnerText, "EventActionInfo", "Iterations");
          }
          if (el.Attributes["asynchronous"] != null)
          {
-            this.Asynchronous = (Nullable<bool>)_TypeConverter.ParseBoolean(el.Attributes["asynchronous"].InnerText, "EventActionInfo", "Asynchronous");
+            this.Asynchronous = _TypeConverter.ParseBoolean(el.Attributes["asynchronous"].InnerText, "EventActionInfo", "Asynchronous");
          }
       }
 
@@ -225,11 +223,11 @@ namespace TcpSerSharp.tcpser4j.binding {
          // set value is written.
          if (this.Iterations != null)
          {
-            el.SetAttribute("iterations", _TypeConverter.BuildInteger((Nullable<int>)this.Iterations));
+            el.SetAttribute("iterations", _TypeConverter.BuildInteger(this.Iterations));
          }
          if (this.Asynchronous != null)
          {
-            el.SetAttribute("asynchronous", _TypeConverter.BuildBoolean((Nullable<bool>)this.Asynchronous));
+            el.SetAttribute("asynchronous", _TypeConverter.BuildBoolean(this.Asynchronous));
          }
 
          return el;
@@ -283,9 +281,7 @@ namespace TcpSerSharp.tcpser4j.binding {
       /// </summary>
       public virtual bool validate()
       {
-         bool bRes=true;
-
-         return bRes;
+         return true;
       }
 
       public virtual void readXML(XmlElement el)
@@ -294,7 +290,7 @@ namespace TcpSerSharp.tcpser4j.binding {
          // here.
          if (el.Attributes["port"] != null)
          {
-            this.Port = (Nullable<int>)_TypeConverter.ParseInteger(el.Attributes["port"].InnerText, "Line", "Port");
+            this.Port = _TypeConverter.ParseInteger(el.Attributes["port"].InnerText, "Line", "Port");
          }
       }
 
@@ -319,7 +315,7 @@ namespace TcpSerSharp.tcpser4j.binding {
          // Port is omitted when null, so reading the output back keeps it null.
          if (this.Port != null)
          {
-            el.SetAttribute("port", _TypeConverter.BuildInteger((Nullable<int>)this.Port));
+            el.SetAttribute("port", _TypeConverter.BuildInteger(this.Port));
          }
 
          return el;
