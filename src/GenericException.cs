@@ -1,9 +1,3 @@
-using Topshelf;
-using Topshelf.HostConfigurators;
-using Topshelf.Logging;
-using Topshelf.ServiceConfigurators;
-using TcpSerSharp.tcpser4j;
-
 namespace TcpSerSharp
 {
     /// <summary>

@@ -70,7 +70,6 @@ public class TcpSerial
                 doc.Load(reader);
             }
             set = Settings.Instance.Init(doc.DocumentElement);
-            doc = null;
 
             if (set.PhoneBook != null)
             {

@@ -1,6 +1,3 @@
-using System.Runtime.CompilerServices;
-using TcpSerSharp.tcpser4j.actions;
-
 namespace TcpSerSharp.util
 {
     public class SerialEvent
