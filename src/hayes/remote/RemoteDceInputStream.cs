@@ -1,7 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using log4net;
+using TcpSerSharp.io;
 
 namespace TcpSerSharp.hayes.remote
 {
@@ -9,19 +9,16 @@ namespace TcpSerSharp.hayes.remote
     /// Reads the remote-DCE link: Read returns the data bytes only, and each signal change calls
     /// the listeners with a RemoteDceEvent (its old value is the last one seen, first off).
     /// </summary>
-    public class RemoteDceInputStream : Stream
+    public class RemoteDceInputStream : DecodingInputStream
     {
         private static ILog _log = LogManager.GetLogger(typeof(RemoteDceInputStream));
 
-        private readonly Stream _is;
         private readonly List<IRemoteDceEventListener> _listeners = new List<IRemoteDceEventListener>();
         private readonly bool[] _signals = new bool[0x80];
-        private byte[] _raw = new byte[1024];
         private bool _escape;
 
-        public RemoteDceInputStream(Stream input)
+        public RemoteDceInputStream(Stream input) : base(input)
         {
-            this._is = input;
         }
 
         public virtual void AddEventListener(IRemoteDceEventListener listener)
@@ -32,52 +29,25 @@ namespace TcpSerSharp.hayes.remote
             }
         }
 
-        /// <summary>
-        /// Blocks until at least one data byte is decoded; returns 0 only at the end of the stream.
-        /// </summary>
-        public override int Read(byte[] buffer, int offset, int count)
+        protected override bool Decode(byte b, out byte data)
         {
-            if (count == 0)
+            data = b;
+            if (this._escape)
             {
-                return 0;
+                this._escape = false;
+                if (b == RemoteDceOutputStream.ESCAPE)
+                {
+                    return true;
+                }
+                this.Signal(b & 0x7F, (b & RemoteDceOutputStream.ON) != 0);
+                return false;
             }
-
-            int len = 0;
-            while (len == 0)
+            if (b == RemoteDceOutputStream.ESCAPE)
             {
-                int read = this._is.Read(this._raw, 0, Math.Min(count, this._raw.Length));
-                if (read <= 0)
-                {
-                    return 0;
-                }
-
-                for (int i = 0; i < read; i++)
-                {
-                    byte b = this._raw[i];
-                    if (this._escape)
-                    {
-                        this._escape = false;
-                        if (b == RemoteDceOutputStream.ESCAPE)
-                        {
-                            buffer[offset + len++] = b;
-                        }
-                        else
-                        {
-                            this.Signal(b & 0x7F, (b & RemoteDceOutputStream.ON) != 0);
-                        }
-                    }
-                    else if (b == RemoteDceOutputStream.ESCAPE)
-                    {
-                        this._escape = true;
-                    }
-                    else
-                    {
-                        buffer[offset + len++] = b;
-                    }
-                }
+                this._escape = true;
+                return false;
             }
-
-            return len;
+            return true;
         }
 
         private void Signal(int type, bool value)
@@ -97,24 +67,5 @@ namespace TcpSerSharp.hayes.remote
                 listener.SerialEvent(@event);
             }
         }
-
-        public override bool CanRead => true;
-        public override bool CanSeek => false;
-        public override bool CanWrite => false;
-        public override long Length => throw new NotSupportedException();
-
-        public override long Position
-        {
-            get => throw new NotSupportedException();
-            set => throw new NotSupportedException();
-        }
-
-        public override void Flush()
-        {
-        }
-
-        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-        public override void SetLength(long value) => throw new NotSupportedException();
-        public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using log4net;
 
@@ -9,7 +8,7 @@ namespace TcpSerSharp.io.nvt
     /// answered on the output stream per NvtConfig; WONT, DONT, subnegotiations and other commands
     /// are dropped.
     /// </summary>
-    public class NvtInputStream : Stream
+    public class NvtInputStream : DecodingInputStream
     {
         private static ILog _log = LogManager.GetLogger(typeof(NvtInputStream));
 
@@ -19,92 +18,64 @@ namespace TcpSerSharp.io.nvt
         private const int SUB = 3;
         private const int SUB_IAC = 4;
 
-        private readonly Stream _is;
         private readonly Stream _os;
         private readonly NvtConfig _cfg;
-        private byte[] _raw = new byte[1024];
         private int _state;
         private int _verb;
 
         /// <summary>
         /// iacRead true means the caller already consumed an IAC, so the next byte is a command.
         /// </summary>
-        public NvtInputStream(Stream input, Stream output, NvtConfig cfg, bool iacRead)
+        public NvtInputStream(Stream input, Stream output, NvtConfig cfg, bool iacRead) : base(input)
         {
-            this._is = input;
             this._os = output;
             this._cfg = cfg;
             this._state = iacRead ? COMMAND : DATA;
         }
 
-        /// <summary>
-        /// Blocks until at least one data byte is decoded; returns 0 only at the end of the stream.
-        /// </summary>
-        public override int Read(byte[] buffer, int offset, int count)
+        protected override bool Decode(byte b, out byte data)
         {
-            if (count == 0)
+            data = b;
+            switch (this._state)
             {
-                return 0;
-            }
-
-            int len = 0;
-            while (len == 0)
-            {
-                int read = this._is.Read(this._raw, 0, Math.Min(count, this._raw.Length));
-                if (read <= 0)
-                {
-                    return 0;
-                }
-
-                for (int i = 0; i < read; i++)
-                {
-                    int b = this._raw[i];
-                    switch (this._state)
+                case DATA:
+                    if (b == NvtCommands.IAC)
                     {
-                        case DATA:
-                            if (b == NvtCommands.IAC)
-                            {
-                                this._state = COMMAND;
-                            }
-                            else
-                            {
-                                buffer[offset + len++] = (byte)b;
-                            }
-                            break;
-                        case COMMAND:
-                            this._state = DATA;
-                            if (b == NvtCommands.IAC)
-                            {
-                                buffer[offset + len++] = (byte)b;
-                            }
-                            else if (b >= NvtCommands.WILL)
-                            {
-                                this._verb = b;
-                                this._state = OPTION;
-                            }
-                            else if (b == NvtCommands.SB)
-                            {
-                                this._state = SUB;
-                            }
-                            break;
-                        case OPTION:
-                            this._state = DATA;
-                            this.Answer(this._verb, b);
-                            break;
-                        case SUB:
-                            if (b == NvtCommands.IAC)
-                            {
-                                this._state = SUB_IAC;
-                            }
-                            break;
-                        case SUB_IAC:
-                            this._state = b == NvtCommands.SE ? DATA : SUB;
-                            break;
+                        this._state = COMMAND;
+                        return false;
                     }
-                }
+                    return true;
+                case COMMAND:
+                    this._state = DATA;
+                    if (b == NvtCommands.IAC)
+                    {
+                        return true;
+                    }
+                    else if (b >= NvtCommands.WILL)
+                    {
+                        this._verb = b;
+                        this._state = OPTION;
+                    }
+                    else if (b == NvtCommands.SB)
+                    {
+                        this._state = SUB;
+                    }
+                    break;
+                case OPTION:
+                    this._state = DATA;
+                    this.Answer(this._verb, b);
+                    break;
+                case SUB:
+                    if (b == NvtCommands.IAC)
+                    {
+                        this._state = SUB_IAC;
+                    }
+                    break;
+                case SUB_IAC:
+                    this._state = b == NvtCommands.SE ? DATA : SUB;
+                    break;
             }
-
-            return len;
+            return false;
         }
 
         private void Answer(int verb, int option)
@@ -131,24 +102,5 @@ namespace TcpSerSharp.io.nvt
                 this._os.Flush();
             }
         }
-
-        public override bool CanRead => true;
-        public override bool CanSeek => false;
-        public override bool CanWrite => false;
-        public override long Length => throw new NotSupportedException();
-
-        public override long Position
-        {
-            get => throw new NotSupportedException();
-            set => throw new NotSupportedException();
-        }
-
-        public override void Flush()
-        {
-        }
-
-        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-        public override void SetLength(long value) => throw new NotSupportedException();
-        public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
     }
 }
