@@ -28,6 +28,27 @@ namespace TcpSerSharp.Tests
         {
             lock (Seen) Seen.Add(ev.EventType);
         }
+
+        /// <summary>
+        /// The events seen, once there are as many as expected or the wait ends; actions may still run after the modem's response.
+        /// </summary>
+        public static int[] Take(int count)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (true)
+            {
+                lock (Seen)
+                {
+                    if (Seen.Count >= count || watch.ElapsedMilliseconds > 5000)
+                    {
+                        int[] seen = Seen.ToArray();
+                        Seen.Clear();
+                        return seen;
+                    }
+                }
+                System.Threading.Thread.Sleep(20);
+            }
+        }
     }
 
     public class ActionTests
@@ -73,22 +94,21 @@ namespace TcpSerSharp.Tests
             int line = Harness.FreePort();
             using Server server = new Server();
             using Client dte = Harness.Modem(line, actions);
-            RecordingAction.Seen.Clear();
+            RecordingAction.Take(0);
             dte.Send("ATD127.0.0.1:" + server.Port + "\r");
             dte.Expect("CONNECT\r\n");
             server.Accept().Dispose();
             dte.Expect("NO CARRIER\r\n");
             dte.Send("ATD127.0.0.1:" + Harness.FreePort() + "\r");
             dte.Expect("NO ANSWER\r\n");
-            Assert.Equal(new[] { 1, 3, 15, 6, 7, 11, 1, 3, 9, 11 }, RecordingAction.Seen);
-            RecordingAction.Seen.Clear();
+            Assert.Equal(new[] { 1, 3, 15, 6, 7, 11, 1, 3, 9, 11 }, RecordingAction.Take(10));
             using Client caller = new Client(line);
             dte.Expect("RING", 9000);
             dte.Send("ATA\r");
             dte.Expect("CONNECT\r\n");
             dte.Send("\r");
             caller.Expect("\r");
-            Assert.Equal(new[] { 5, 1, 14, 2, 15, 6 }, RecordingAction.Seen);
+            Assert.Equal(new[] { 5, 1, 14, 2, 15, 6 }, RecordingAction.Take(6));
         }
 
         [Fact]
