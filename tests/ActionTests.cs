@@ -34,19 +34,12 @@ namespace TcpSerSharp.Tests
         /// </summary>
         public static int[] Take(int count)
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (true)
+            for (int i = 0; i < 100 && Seen.Count < count; i++) System.Threading.Thread.Sleep(50);
+            lock (Seen)
             {
-                lock (Seen)
-                {
-                    if (Seen.Count >= count || watch.ElapsedMilliseconds > 5000)
-                    {
-                        int[] seen = Seen.ToArray();
-                        Seen.Clear();
-                        return seen;
-                    }
-                }
-                System.Threading.Thread.Sleep(20);
+                int[] seen = Seen.ToArray();
+                Seen.Clear();
+                return seen;
             }
         }
     }
